@@ -4,10 +4,10 @@ using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
-using ZALLEVIO.Database;
+using ZHWYKJ.Database;
 using WebSite.Model;
-using ZALLEVIO.Tool;
-using ZALLEVIO.Meteorological.HuanJing;
+using ZHWYKJ.Tool;
+using ZHWYKJ.Meteorological.HuanJing;
 
 namespace WebSite.DAL
 {
@@ -279,8 +279,8 @@ avg(forecast_f4) as 'AQI预报技巧评分（f4）',avg(forecast_f5) as 'AQI预�
                 dt.Rows.Add("首要污染物准确率", f1 == -99 ? "" : f1.ToString("0.00") + "%");
                 dt.Rows.Add("AQI等级准确率", f2 == -99 ? "" : f2.ToString("0.00") + "%");
 
-                dt.Rows.Add("AQI五级TS评分", GetAqiLevelTable("五级", beginDate, endDate, shici, hour));
-                dt.Rows.Add("AQI六级TS评分", GetAqiLevelTable("六级", beginDate, endDate, shici, hour));
+                dt.Rows.Add("AQI五级TS评分", GetAqiLevelTable("重度污染", beginDate, endDate, shici, hour));
+                dt.Rows.Add("AQI六级TS评分", GetAqiLevelTable("严重污染", beginDate, endDate, shici, hour));
             }
             return dt;
         }

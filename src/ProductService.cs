@@ -210,7 +210,7 @@ namespace WebSite.DAL
                 return false;
             }
 
-            string ftpStr = "";
+            string ftpStr = SysSetting.CMAFtp;
             int ftpPort = 21;
             DataConvert.ToInt32(ftpStr.Split(';')[1], ref ftpPort);
             string ftpAddress = ftpStr.Split(';')[0];
@@ -218,7 +218,7 @@ namespace WebSite.DAL
             string ftpAccount = ftpStr.Split(';')[2];
             string ftpPassword = ftpStr.Split(';')[3];
             string ftpPath = ftpStr.Split(';')[4];
-            FtpManager ftpManager = new FtpManager(ftpAddress, ftpPt, ftpAccount, ftpPassword, ftpPath);
+            FtpManager ftpManager = new FtpManager(ftpAddress, ftpPt, ftpPath, ftpAccount, ftpPassword);
             exit = ftpManager.UploadFile(filePath);//上传ftp文件
             if (!exit)
             {

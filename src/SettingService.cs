@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using WebSite.Model;
-using ZALLEVIO.Database;
+using ZHWYKJ.Database;
 using System.Data;
 using System.Web;
-using ZALLEVIO.Tool;
-using ZALLEVIO.Meteorological;
+using ZHWYKJ.Tool;
+using ZHWYKJ.Meteorological;
 
 namespace WebSite.DAL
 {

@@ -276,8 +276,8 @@ namespace WebSite.DAL
             for (int k = 0; k < dtRgb.Rows.Count; k++)
             {
                 double min = 0, max = 0;
-                DataConvert.ToDouble(dtRgb.Rows[k]["min_value"], 3, out min);
-                DataConvert.ToDouble(dtRgb.Rows[k]["max_value"], 3, out max);
+                DataConvert.ToDouble(dtRgb.Rows[k]["min_value"], 3, ref min);
+                DataConvert.ToDouble(dtRgb.Rows[k]["max_value"], 3, ref max);
                 // A value matches a row when min < value <= max, so a value equal to a row's
                 // min_value falls into the row below it; a value no row covers stays white.
                 if (value > min && value <= max)
