@@ -85,7 +85,7 @@ namespace WebSite.DAL.Tests
         }
 
         [Fact]
-        public void RgbColoursAirValuesAndRoundsTodaysWeather()
+        public void RgbColoursAirValuesAndMarksWeatherAndParamValues()
         {
             Envi("1001A", Past, "aqi", 40);
             Envi("1002A", Past, "aqi", 120);
@@ -96,6 +96,9 @@ namespace WebSite.DAL.Tests
             Insert("surf_aws_hour_data", "station_num,observe_date,tem", "54534", Today.AddHours(2), 2.0);
             DataTable tem = _service.GetSurfEnviDataRgb(Today, Today.AddHours(23), "唐山市", "tem_avg", "", "day");
             Assert.Equal(new object[] { "1.5", "#5782B5" }, new[] { tem.Rows[0]["tem_avg"], tem.Rows[0]["rgb"] });
+            Insert("envi_observe_param_day_data", "station_num,observe_date,mlh", "54536", Past.Date, 650);
+            DataTable mlh = _service.GetSurfEnviDataRgb(Past.Date, Past.Date, "丰润区", "mlh", "", "day");
+            Assert.Equal(new object[] { "650", "#5782B5" }, new[] { mlh.Rows[0]["mlh"], mlh.Rows[0]["rgb"] });
         }
 
         [Fact]

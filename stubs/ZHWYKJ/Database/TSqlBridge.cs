@@ -16,7 +16,7 @@ namespace ZHWYKJ.Database
         private static readonly Regex DateText = new Regex(@"^\d{1,4}[-/.]\d{1,2}[-/.]\d{1,4}( \d{1,2}:\d{2}(:\d{2})?( ?[AaPp][Mm])?)?$");
         private static readonly Regex PlainInteger = new Regex(@"^(0|-?[1-9]\d{0,8})$");
         private static readonly Regex Top = new Regex(@"^\s*select\s+top\s+(\d+)\s", RegexOptions.IgnoreCase);
-        private static readonly Regex Convert = new Regex(@"\bconvert\s*\(\s*(varchar|decimal)\s*\(\s*(\d+)\s*(?:,\s*(\d+)\s*)?\)\s*,", RegexOptions.IgnoreCase);
+        private static readonly Regex ConvertCall = new Regex(@"\bconvert\s*\(\s*(varchar|decimal)\s*\(\s*(\d+)\s*(?:,\s*(\d+)\s*)?\)\s*,", RegexOptions.IgnoreCase);
         private static readonly string[][] CodeRewrites = new string[][]
         {
             new string[] { @"\bdelete\s+(?!from\b)", "delete from " },
@@ -110,7 +110,7 @@ namespace ZHWYKJ.Database
         private static string RewriteConvert(string sql)
         {
             Match m;
-            while ((m = Convert.Match(sql)).Success)
+            while ((m = ConvertCall.Match(sql)).Success)
             {
                 int open = sql.IndexOf('(', m.Index);
                 int close = Close(sql, open);
@@ -184,8 +184,8 @@ namespace ZHWYKJ.Database
             public override object Invoke(object[] args)
             {
                 if (args[0] == null || args[0] is DBNull) return null;
-                string s = System.Convert.ToString(args[0], CultureInfo.InvariantCulture);
-                return s.Substring(0, Math.Max(0, Math.Min(System.Convert.ToInt32(args[1]), s.Length)));
+                string s = Convert.ToString(args[0], CultureInfo.InvariantCulture);
+                return s.Substring(0, Math.Max(0, Math.Min(Convert.ToInt32(args[1]), s.Length)));
             }
         }
 
@@ -195,8 +195,8 @@ namespace ZHWYKJ.Database
             public override object Invoke(object[] args)
             {
                 if (args[0] == null || args[0] is DBNull) return null;
-                string s = System.Convert.ToString(args[0], CultureInfo.InvariantCulture);
-                return s.Substring(s.Length - Math.Max(0, Math.Min(System.Convert.ToInt32(args[1]), s.Length)));
+                string s = Convert.ToString(args[0], CultureInfo.InvariantCulture);
+                return s.Substring(s.Length - Math.Max(0, Math.Min(Convert.ToInt32(args[1]), s.Length)));
             }
         }
 
@@ -209,9 +209,9 @@ namespace ZHWYKJ.Database
             public override object Invoke(object[] args)
             {
                 if (args[0] == null || args[0] is DBNull || args[1] == null || args[1] is DBNull) return null;
-                string find = System.Convert.ToString(args[0], CultureInfo.InvariantCulture);
-                string text = System.Convert.ToString(args[1], CultureInfo.InvariantCulture);
-                int start = args.Length > 2 ? Math.Max(System.Convert.ToInt32(args[2]) - 1, 0) : 0;
+                string find = Convert.ToString(args[0], CultureInfo.InvariantCulture);
+                string text = Convert.ToString(args[1], CultureInfo.InvariantCulture);
+                int start = args.Length > 2 ? Math.Max(Convert.ToInt32(args[2]) - 1, 0) : 0;
                 if (find.Length == 0 || start > text.Length) return 0;
                 return text.IndexOf(find, start, StringComparison.Ordinal) + 1;
             }
