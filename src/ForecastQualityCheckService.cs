@@ -32,9 +32,9 @@ namespace WebSite.DAL
             string strTable = string.Empty;
             string strType = string.Empty;
             string[] forecastTypeArray = forecastType.Split(',');
-            string strHour = "20";
             for (int i = 0; i < forecastTypeArray.Length; i++)
             {
+                string strHour = "20";
                 if (strTable != string.Empty)
                 {
                     strTable += " union ";

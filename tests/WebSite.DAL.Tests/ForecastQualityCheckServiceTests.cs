@@ -33,6 +33,7 @@ namespace WebSite.DAL.Tests
             Insert("envi_forecast_user_edit_data", edit, "0315047", Run, 48, 100, "良", "PM10", 65, "130200x0002");
             Insert("envi_forecast_cma_day_data", "station_num,forecast_date,forecast_hour,aqi,aqi_level,primary_pol,o3_value", "54534", Run, 24, 200, 4, "PM2.5", 50);
             Insert("envi_forecast_bj_cuace_day_data", "station_num,forecast_date,forecast_hour,aqi,primary_pol,o3_value", "54534", Run, 24, 190, "PM10", 40);
+            Insert("envi_forecast_rmapschem_day_data", "station_num,forecast_date,forecast_hour,aqi,primary_pol,o3_value", "54535", Run.Date.AddHours(12), 24, 170, "PM10", 45);
             const string check = "station_num,forecast_date,forecast_hour,forecaster,forecast_s1,forecast_f1,forecast_f2,forecast_s2,forecast_r";
             Insert("envi_forecast_check_day_data", check, "0315001", Begin, 24, "预报员乙", 10, 20, 30, 60, 80);
             Insert("envi_forecast_check_day_data", check, "0315001", Begin.AddDays(1), 24, "预报员甲", 10, 10, 20, 40, 60);
@@ -48,8 +49,8 @@ namespace WebSite.DAL.Tests
         [Fact]
         public void ModelForecastsAgainstObservations()
         {
-            DataTable dt = _service.GetForecastObserveTable("24", Begin, End, Stations, "CMA,主观预报,CUACE");
-            Assert.Equal(new[] { "CMA|0315001|唐山市|200|210", "CMA|0315047|丰南区|200|180", "CUACE|0315001|唐山市|190|210", "主观预报|0315001|唐山市|220|210", "主观预报|0315047|丰南区|230|180" },
+            DataTable dt = _service.GetForecastObserveTable("24", Begin, End, Stations, "CMA,RMAPS-CHEM,主观预报,CUACE");
+            Assert.Equal(new[] { "CMA|0315001|唐山市|200|210", "CMA|0315047|丰南区|200|180", "CUACE|0315001|唐山市|190|210", "RMAPS-CHEM|0315047|丰南区|170|180", "主观预报|0315001|唐山市|220|210", "主观预报|0315047|丰南区|230|180" },
                 Rows(dt, "forecastType", "forecast_station_num", "info_station_name", "forecast_aqi", "observe_aqi"));
         }
 
