@@ -363,8 +363,8 @@ avg(forecast_f4) as 'AQI预报技巧评分（f4）',avg(forecast_f5) as 'AQI预�
             string strSql = @"select observe_date,sk.aqi_class as observe_aqi_class,yb.aqi_class as forecast_aqi_class 
  from envi_observe_day_data sk,envi_forecast_user_edit_data yb,meto_envi_info info where info.station_num = yb.station_num and info.station_num=sk.station_num 
  and DATEADD(dd,DATEDIFF(dd,0,yb.forecast_date),0) between '{0}' and '{1}'  and  yb.[forecast_hour] = '{3}' 
- and Datename(hour,yb.forecast_date) = '{2}' and sk.observe_date = DATEADD(dd,DATEDIFF(dd,0,yb.forecast_date),1) and info.info='虚拟站'";
-            strSql = string.Format(strSql, beginDate.ToString("yyyy-MM-dd"), endDate.ToString("yyyy-MM-dd"), Convert.ToInt32(shici), EscapeSqlValue(hour));
+ and Datename(hour,yb.forecast_date) = '{2}' and sk.observe_date = DATEADD(dd,DATEDIFF(dd,0,yb.forecast_date),{4}) and info.info='虚拟站'";
+            strSql = string.Format(strSql, beginDate.ToString("yyyy-MM-dd"), endDate.ToString("yyyy-MM-dd"), Convert.ToInt32(shici), EscapeSqlValue(hour), Convert.ToInt32(hour) / 24);
 
             DataTable dt = _dbHelper.ExecuteSelectCommand(strSql);
             double iValue = 0;
@@ -421,7 +421,7 @@ avg(forecast_f4) as 'AQI预报技巧评分（f4）',avg(forecast_f5) as 'AQI预�
             for (int i = 0; i < stationDt.Rows.Count; i++)
             {
                 DataRow[] drs = envidt.Select("station_num='" + stationDt.Rows[i]["station_num"] + "'");
-                if (drs.Length == 0)
+                if (drs.Length < (endDate - beginDate).Days + 1)
                 {
                     stb.Append(stationDt.Rows[i]["station_name"]);
                     DateTime currentDt = beginDate;

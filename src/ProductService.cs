@@ -148,11 +148,14 @@ namespace WebSite.DAL
                         if (rows1.Length > 0)
                         {
                             int tempAqi = 0;
-                            DataConvert.ToInt32(rows2[0]["aqi"], ref tempAqi);
                             // This converts the model AQI into its class text and writes it back
-                            // into the model row. The output row takes its level from the
-                            // corrected row, not from this value.
-                            rows2[0]["aqi_class"] = ConvertToAQILevelClass(tempAqi);//把aqi值转换为aq等级描述的值
+                            // into the model row, where there is one. The output row takes its
+                            // level from the corrected row, not from this value.
+                            if (rows2.Length > 0)
+                            {
+                                DataConvert.ToInt32(rows2[0]["aqi"], ref tempAqi);
+                                rows2[0]["aqi_class"] = ConvertToAQILevelClass(tempAqi);//把aqi值转换为aq等级描述的值
+                            }
                             // GetLev maps the class text to a code from "1" to "6", for example 良
                             // gives "2". Text it does not recognise passes through unchanged.
                             row["AQILevel"] = GetLev(rows1[0]["aqi_class"].ToString());
@@ -802,7 +805,7 @@ namespace WebSite.DAL
                 // The scan runs from the end of the list back toward the start and takes the first
                 // letter with no existing root directory. With this list it tries J, I, H and so
                 // on before the letters at the front.
-                for (var j = driverletter.Length - 1; j > 0; j--)//这种方法和FTP的本质不一样
+                for (var j = driverletter.Length - 1; j >= 0; j--)//这种方法和FTP的本质不一样
                 {
                     if (!Directory.Exists(driverletter[j] + ":\\"))
                     {
@@ -819,13 +822,18 @@ namespace WebSite.DAL
                     QuoteArgument(password) + " /USER:" + QuoteArgument(username);
                 ExecuteCmdCode(cmd3);
 
-                //拷贝文件
-                File.Copy(sourceFile, disk_address.Replace("/", "\\") + "\\" + Path.GetFileName(sourceFile), true);
-
-                // This removes the temporary mapping after each target, so each loop pass maps and
-                // releases one letter.
-                cmd3 = "use " + nouse_driverletter + ": /delete";
-                ExecuteCmdCode(cmd3);
+                try
+                {
+                    //拷贝文件
+                    File.Copy(sourceFile, disk_address.Replace("/", "\\") + "\\" + Path.GetFileName(sourceFile), true);
+                }
+                finally
+                {
+                    // This removes the temporary mapping after each target, also when the copy
+                    // fails, so each loop pass maps and releases one letter.
+                    cmd3 = "use " + nouse_driverletter + ": /delete";
+                    ExecuteCmdCode(cmd3);
+                }
 
                 SetProductInfo(productId, userId, "发送成功", "磁盘映射:" + name + " 地址:" + disk_address);
             }
@@ -1037,11 +1045,11 @@ namespace WebSite.DAL
 
             if (exit)
             {
-                // The id returned is the highest record of this type, not necessarily the row just
-                // written, when an update was done or other rows were added at the same time.
-                sql = "select MAX(record_id) from product_list t1,product_type t2 where t1.product_type_id=t2.type_id and type_name2=@type_name2";
+                // The id returned is that of the row just written: the one of this make_date and unit.
+                sql = "select MAX(record_id) from product_list where make_date=@make_date and product_unit=@product_unit";
                 var ps3 = new System.Data.SqlClient.SqlParameter[] {
-                    new System.Data.SqlClient.SqlParameter("@type_name2", type ?? string.Empty)
+                    new System.Data.SqlClient.SqlParameter("@make_date",date),
+                    new System.Data.SqlClient.SqlParameter("@product_unit",unit)
                 };
                 productId = _dbHelper.ExecuteScalar(sql, ps3);
             }
@@ -1077,11 +1085,13 @@ namespace WebSite.DAL
             cmdProcess.StartInfo.RedirectStandardError = true;
             cmdProcess.StartInfo.UseShellExecute = false;
             cmdProcess.StartInfo.CreateNoWindow = false;
-            // The process is started without waiting for it to exit and its output is never read.
-            // The later net use and File.Copy steps can therefore run before the mapping command
-            // has finished.
+            // The command is waited for, so the copy and the next net use run after it has
+            // finished. Its input is closed first, so a question from net.exe takes its default
+            // answer instead of waiting. Its output is never read.
             cmdProcess.Start();
             cmdProcess.StandardInput.AutoFlush = true;//设置命令行标准输入自动刷新
+            cmdProcess.StandardInput.Close();
+            cmdProcess.WaitForExit();
             cmdProcess.Dispose();
 
             #endregion 程序启动类 Process 的用法

@@ -128,7 +128,7 @@ namespace WebSite.DAL
                     }
                     else if (element.ToLower().Contains("pre"))
                     {
-                        sql = string.Format("select station_num,sum(pre) as pre from envi_observe_hour_data where observe_date>@observe_date_start and observe_date<=@observe_date_end group by station_num", element);
+                        sql = string.Format("select station_num,sum(pre) as pre from surf_aws_hour_data where observe_date>@observe_date_start and observe_date<=@observe_date_end group by station_num", element);
                         paras = new List<SqlParameter>()
                         {
                             new SqlParameter("@observe_date_start",DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd 20:00")),
@@ -179,7 +179,7 @@ namespace WebSite.DAL
                     sqlGroup = " group by b.station_num,b.station_name,b.lon,b.lat,b.cnty";
                     if (element.ToLower().Contains("o3_"))
                     {
-                        beginDate = DateTime.Now.Date.AddHours(-8);
+                        beginDate = DateTime.Now.Date.AddHours(8);
                     }
                     else if (element.ToLower().Contains("pre"))
                     {
@@ -345,11 +345,11 @@ namespace WebSite.DAL
                 where_win_s_10mi_avg = " and win_s_10mi_avg<2";
             }
 
-            string sqlTableName = string.Format("meto_surf_aws_info b left join {0} a on a.station_num=b.station_num and a.observe_date>=@observe_date_start and a.observe_date<=@observe_date_end {2}", QuoteIdentifier("surf_aws_" + surfDataTableName + "_data"),beginDate,where_win_s_10mi_avg);
+            string sqlTableName = string.Format("meto_surf_aws_info b left join {0} a on a.station_num=b.station_num and a.observe_date>=@observe_date_start and a.observe_date<=@observe_date_end", QuoteIdentifier("surf_aws_" + surfDataTableName + "_data"),beginDate);
 
             //根据地市线上环境添加判断
             string cityName = WebSite.Model.SysSetting.WebSiteCity;
-            sql = string.Format(@"select b.station_num,station_name,lon,lat,{0},'              ' rgb,'国控站' as station_type  from {1} where b.city='{3}' ", fildsEnvidScript, sqlTableName, "", cityName);
+            sql = string.Format(@"select b.station_num,station_name,lon,lat,{0},'              ' rgb,'国控站' as station_type  from {1} where b.city='{3}' {2}", fildsEnvidScript, sqlTableName, where_win_s_10mi_avg, cityName);
             paras.Add(new SqlParameter("@observe_date_start", beginDate));
             paras.Add(new SqlParameter("@observe_date_end", endDate));
             if (!string.IsNullOrEmpty(city))
@@ -555,7 +555,7 @@ namespace WebSite.DAL
                 case "pm25_24h_value":
                     result = "avg";
                     break;
-                case "o3_24h_value":
+                case "o3_8h_max_value":
                     result = "max";
                     break;
                 case "so2_24h_value":

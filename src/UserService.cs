@@ -3,6 +3,7 @@ using System.Linq;
 using System.Data;
 using ZHWYKJ.Database;
 using System.Data.SqlClient;
+using System.Security.Cryptography;
 using WebSite.Model;
 
 namespace WebSite.DAL
@@ -12,11 +13,10 @@ namespace WebSite.DAL
         DBHelperSqlServer _dbHelper = new DBHelperSqlServer(SysSetting.DbConnectionString, true);
         public DataTable GetUserInfo(string userName, string password)
         {
-            string sql = @"select user_id, user_password, user_password_tip, user_real_name, user_mobile, user_phone, register_date, check_user_id, check_date,'' as org from user_info where user_name=@user_name and user_password=@user_password and system=@system";
+            string sql = @"select user_id, user_password, user_password_tip, user_real_name, user_mobile, user_phone, register_date, check_user_id, check_date,'' as org from user_info where user_name=@user_name and system=@system";
             SqlParameter[] paras = new SqlParameter[]
             {
                 new SqlParameter("@user_name",userName),
-                new SqlParameter("@user_password",password),
                 new SqlParameter("@system",SysSetting.SystemName)
             };
             DataTable dt = _dbHelper.ExecuteSelectCommand(sql, paras);
@@ -24,7 +24,7 @@ namespace WebSite.DAL
             if (dt.Rows.Count > 0)
             {
                 string user_password = dt.Rows[0]["user_password"].ToString();
-                if (user_password != password)
+                if (!CheckPassword(user_password, password))
                 {
                     dt = new DataTable();
                 }
@@ -78,7 +78,7 @@ namespace WebSite.DAL
             {
                 new SqlParameter("@user_id",(object)userId ?? string.Empty),
                 new SqlParameter("@user_name",(object)uf.UserName ?? string.Empty),
-                new SqlParameter("@user_password",(object)uf.UserPassword ?? string.Empty),
+                new SqlParameter("@user_password",HashPassword(uf.UserPassword)),
                 new SqlParameter("@user_password_tip",(object)uf.UserPasswordTip ?? string.Empty),
                 new SqlParameter("@user_real_name",(object)uf.UserRealName ?? string.Empty),
                 new SqlParameter("@user_mobile",(object)uf.UserMobile ?? string.Empty),
@@ -105,7 +105,7 @@ namespace WebSite.DAL
             {
                 new SqlParameter("@user_id",uf.UserId),
                 new SqlParameter("@user_name",uf.UserName),
-                new SqlParameter("@user_password",uf.UserPassword),
+                new SqlParameter("@user_password",HashPassword(uf.UserPassword)),
                 new SqlParameter("@user_password_tip",uf.UserPasswordTip),
                 new SqlParameter("@user_real_name",uf.UserRealName),
                 new SqlParameter("@user_mobile",uf.UserMobile),
@@ -165,6 +165,41 @@ namespace WebSite.DAL
             DataTable dt = _dbHelper.ExecuteSelectCommand(sql, paras);
             return Utilities.CopyDt(dt);
 
+        }
+
+        private const string PasswordHashName = "pbkdf2_sha256";
+        /// <summary>
+        /// 密码加盐哈希后保存：pbkdf2_sha256$迭代次数$盐$哈希
+        /// </summary>
+        private static string HashPassword(string password)
+        {
+            byte[] salt = new byte[16];
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(salt);
+            }
+            return HashPassword(password, salt, 100000);
+        }
+
+        private static string HashPassword(string password, byte[] salt, int iterations)
+        {
+            using (Rfc2898DeriveBytes pbkdf2 = new Rfc2898DeriveBytes(password ?? string.Empty, salt, iterations, HashAlgorithmName.SHA256))
+            {
+                return PasswordHashName + "$" + iterations + "$" + Convert.ToBase64String(salt) + "$" + Convert.ToBase64String(pbkdf2.GetBytes(32));
+            }
+        }
+
+        /// <summary>
+        /// 校验密码；哈希之前保存的明文密码按原文比较
+        /// </summary>
+        private static bool CheckPassword(string stored, string password)
+        {
+            string[] parts = stored.Split('$');
+            if (parts.Length != 4 || parts[0] != PasswordHashName)
+            {
+                return stored == password;
+            }
+            return HashPassword(password, Convert.FromBase64String(parts[2]), int.Parse(parts[1])) == stored;
         }
     }
 }

@@ -75,10 +75,10 @@ namespace WebSite.DAL
             // filePath must hold that root in the same form and case for it to be removed.
             string webSitePath = HttpContext.Current.Server.MapPath(HttpContext.Current.Request.ApplicationPath.ToString());
             string path = filePath.Replace(webSitePath, string.Empty);
-            // Backslashes turn into "//", so "a\\b.png" under the root becomes WebSiteUrl + "//" +
-            // "a//b.png".
-            path = path.Replace("\\", "//");
-            path = SysSetting.WebSiteUrl + "//" + path;
+            // Backslashes turn into "/", so "a\\b.png" under the root becomes WebSiteUrl + "/" +
+            // "a/b.png".
+            path = path.Replace("\\", "/");
+            path = SysSetting.WebSiteUrl + "/" + path.TrimStart('/');
             return path;
         }
         #region 小组件方法
@@ -324,8 +324,8 @@ namespace WebSite.DAL
                 // The 1000 ms timeout counts as a failure and returns false.
                 httpReq.Timeout = 1000;
                 //Getting the Web Response.
-                httpResp = httpReq.GetResponse() as HttpWebResponse;
                 httpReq.KeepAlive = false;
+                httpResp = httpReq.GetResponse() as HttpWebResponse;
                 // A file only counts as present when the server sends a positive Content-Length. A
                 // 200 response with no length header gives -1, and an empty file gives 0, so both
                 // return false.

@@ -17,7 +17,7 @@ create table user_org (
 create table user_info (
     user_id varchar(50) not null,
     user_name nvarchar(50),
-    user_password nvarchar(50),
+    user_password nvarchar(100),
     user_password_tip nvarchar(100),
     user_real_name nvarchar(50),
     user_mobile varchar(50),
@@ -69,8 +69,7 @@ create table envi_observe_hour_data (
     primary_pol nvarchar(50),
     pm10_1h_value float, pm25_1h_value float, o3_1h_value float, o3_8h_value float,
     so2_1h_value float, no2_1h_value float, co_1h_value float,
-    pm10_1h_aqi int, pm25_1h_aqi int, o3_1h_aqi int, so2_1h_aqi int, no2_1h_aqi int, co_1h_aqi int,
-    pre float
+    pm10_1h_aqi int, pm25_1h_aqi int, o3_1h_aqi int, so2_1h_aqi int, no2_1h_aqi int, co_1h_aqi int
 );
 
 create table envi_observe_day_data (

@@ -96,6 +96,8 @@ namespace WebSite.DAL.Tests
                 dt.Rows.Cast<DataRow>().Skip(2).Select(r => r[0] + "|" + r[1]));
             Assert.Equal(-99, _service.GetAvgInTable(End.AddDays(1), End.AddDays(2), "24", "20", "forecast_f1"));
             Assert.Equal("-", _service.GetAqiLevelTable("重度污染", End.AddDays(1), End.AddDays(2), "20", "24"));
+            Insert("envi_observe_day_data", "station_num,observe_date,aqi_class", "0315047", Run.Date.AddDays(2), "良");
+            Assert.Equal("100.00%", _service.GetAqiLevelTable("良", Begin, End, "20", "48"));
         }
 
         [Fact]
@@ -107,9 +109,9 @@ namespace WebSite.DAL.Tests
         }
 
         [Fact]
-        public void LackStationNamesTheStationWithoutObservations()
+        public void LackStationNamesEachStationWithTheDaysWithoutObservations()
         {
-            Assert.Equal("丰润区2026-12-02、2026-12-03缺失实况数据。<br/>", _service.GetEnviLackStation(Begin.AddDays(1), Begin.AddDays(2), "0"));
+            Assert.Equal("唐山市2026-12-03缺失实况数据。<br/>丰南区2026-12-03缺失实况数据。<br/>丰润区2026-12-02、2026-12-03缺失实况数据。<br/>", _service.GetEnviLackStation(Begin.AddDays(1), Begin.AddDays(2), "0"));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Data;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Configuration;
@@ -47,7 +48,7 @@ namespace WebSite.DAL.Tests
             Insert("meto_surf_aws_info", station, "54536", 118.2, 39.8, 30, 0);
             foreach (string s in new[] { "54534", "54535" })
             {
-                foreach (string hour in AllHours)
+                foreach (string hour in AllHours.Where(h => s != "54535" || h != "48"))
                 {
                     Insert("envi_forecast_cma_hour_data", "station_num,forecast_date,forecast_hour,aqi,primary_pol,o3_value", s, Run.Date.AddHours(20), int.Parse(hour), 40, "O3", 90);
                 }
@@ -160,6 +161,7 @@ namespace WebSite.DAL.Tests
             Assert.True(_service.SaveProductInfo("城市精细化预报", "2026-12-02", "/f/b.doc", "130200x0001", "唐山市气象局", "f/b.pdf", ref id));
             Assert.Equal("2", id);
             Assert.True(_service.SaveProductInfo("城市精细化预报", "2026-12-01", "/f/c.doc", "130200x0001", "唐山市气象局", "f/c.pdf", ref id));
+            Assert.Equal("1", id);
             DataTable dt = Select("select record_id,product_name,make_person from product_list order by record_id");
             Assert.Equal(new[] { "1|c|张三", "2|b|张三" }, dt.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray)));
         }
@@ -213,12 +215,19 @@ namespace WebSite.DAL.Tests
         {
             string share = SiteRequest.NewFolder();
             string stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs"));
-            Environment.SetEnvironmentVariable("PATH", stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
+            // net.exe on PATH: the stand-in, behind a slow wrapper that logs each call once it ends
+            string net = SiteRequest.NewFolder(), log = Path.Combine(net, "net.log");
+            File.WriteAllText(Path.Combine(net, "net.exe"), "#!/bin/sh\nsleep 0.5\necho \"$@\" >> " + log + "\nexec " + stubs + "/net.exe \"$@\"\n");
+            Process.Start("chmod", "+x " + Path.Combine(net, "net.exe")).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", net + ":" + Environment.GetEnvironmentVariable("PATH"));
             Insert("product_disk", "disk_id,disk_name,user_name,user_password,disk_address,department", 1, "共享盘", "user", "pw", share, "唐山市气象局");
             string id = Product(true), msg = null;
             Assert.True(_service.ProuductDiskPublic("130200x0001", "唐山市气象局", new[] { "1" }, id, ref msg), msg);
             Assert.Equal("24小时预报", File.ReadAllText(Path.Combine(share, "城市预报.txt")));
             Assert.Equal(new[] { "发送成功|磁盘映射:共享盘 地址:" + share }, Records());
+            string[] calls = File.ReadAllLines(log);
+            Assert.Equal(2, calls.Length);
+            Assert.EndsWith(": /delete", calls[1]);
         }
 
         [Fact]

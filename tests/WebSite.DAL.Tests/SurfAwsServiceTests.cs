@@ -72,9 +72,9 @@ namespace WebSite.DAL.Tests
             Envi("1001A", Today.AddHours(1), "pm25_1h_value,o3_8h_value", 30, 200);
             Envi("1001A", Today.AddHours(9), "pm25_1h_value,o3_8h_value", 50, 100);
             Envi("1001A", Today.AddHours(10), "pm25_1h_value,o3_8h_value", 70, 120);
-            Envi("54534", Today.AddHours(-4), "pre", 9.0);
-            Envi("54534", Today.AddHours(-3), "pre", 1.5);
-            Envi("54534", Today.AddHours(5), "pre", 2.0);
+            Insert("surf_aws_hour_data", "station_num,observe_date,pre", "54534", Today.AddHours(-4), 9.0);
+            Insert("surf_aws_hour_data", "station_num,observe_date,pre", "54534", Today.AddHours(-3), 1.5);
+            Insert("surf_aws_hour_data", "station_num,observe_date,pre", "54534", Today.AddHours(5), 2.0);
             DateTime end = Today.AddHours(23);
             DataTable pm25 = _service.GetSurfEnviData(Today, end, "路北区", "pm25_24h_value", "", "day");
             Assert.Equal("50", pm25.Rows.Cast<DataRow>().Single()["pm25_24h_value"]);
@@ -96,6 +96,10 @@ namespace WebSite.DAL.Tests
             Insert("surf_aws_hour_data", "station_num,observe_date,tem", "54534", Today.AddHours(2), 2.0);
             DataTable tem = _service.GetSurfEnviDataRgb(Today, Today.AddHours(23), "唐山市", "tem_avg", "", "day");
             Assert.Equal(new object[] { "1.5", "#5782B5" }, new[] { tem.Rows[0]["tem_avg"], tem.Rows[0]["rgb"] });
+            Envi("1001A", Today.AddHours(11), "o3_1h_value", 100);
+            Envi("1001A", Today.AddHours(12), "o3_1h_value", 160);
+            DataTable o3 = _service.GetSurfEnviDataRgb(Today, Today.AddHours(23), "路北区", "o3_8h_max_value", "", "day");
+            Assert.Equal("160", o3.Rows.Cast<DataRow>().Single()["o3_8h_max_value"]);
             Insert("envi_observe_param_day_data", "station_num,observe_date,mlh", "54536", Past.Date, 650);
             DataTable mlh = _service.GetSurfEnviDataRgb(Past.Date, Past.Date, "丰润区", "mlh", "", "day");
             Assert.Equal(new object[] { "650", "#5782B5" }, new[] { mlh.Rows[0]["mlh"], mlh.Rows[0]["rgb"] });
@@ -118,9 +122,9 @@ namespace WebSite.DAL.Tests
             Insert("surf_aws_hour_data", "station_num,observe_date,win_s_10mi_avg", "54535", Past, 5.0);
             Insert("surf_aws_hour_data", "station_num,observe_date,win_s_10mi_avg", "54536", Past, 0.2);
             DataTable dt = _service.GetSurfEnviDataRgb(Past, Past, "", "小风", "", "hour");
-            Assert.Equal(new[] { "1", "", "0.2" }, Column(dt, "win_s_10mi_avg"));
-            Assert.Equal(new[] { "1", "", "0" }, Column(dt, "win_lv"));
-            Assert.Equal(new[] { "#8F8F8F", "#a9a9a9" }, new[] { dt.Rows[0]["rgb"], dt.Rows[2]["rgb"] });
+            Assert.Equal(new[] { "1", "0.2" }, Column(dt, "win_s_10mi_avg"));
+            Assert.Equal(new[] { "1", "0" }, Column(dt, "win_lv"));
+            Assert.Equal(new[] { "#8F8F8F", "#a9a9a9" }, Column(dt, "rgb"));
         }
 
         [Fact]

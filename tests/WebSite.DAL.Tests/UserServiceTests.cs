@@ -48,6 +48,8 @@ namespace WebSite.DAL.Tests
             Assert.True(_service.AddUserInfo("131200", User("qian", "pw5")));
             Assert.Equal("130200x0008", _service.GetUserInfo("zhao", "pw4").Rows[0]["user_id"]);
             Assert.Equal("131200x0001", _service.GetUserInfo("qian", "pw5").Rows[0]["user_id"]);
+            Assert.NotEqual("pw4", Select("select user_password from user_info where user_name=@p0", "zhao").Rows[0][0]);
+            Assert.Equal(0, _service.GetUserInfo("zhao", "pw5").Rows.Count);
         }
 
         [Fact]
@@ -57,6 +59,7 @@ namespace WebSite.DAL.Tests
             user.UserId = "130200x0007";
             Assert.True(_service.UpdateUserInfo(user));
             Assert.Equal("赵六", _service.GetUserInfo("li2", "new").Rows[0]["user_real_name"]);
+            Assert.NotEqual("new", Select("select user_password from user_info where user_name=@p0", "li2").Rows[0][0]);
             Assert.False(_service.UserIsExist("li"));
         }
 

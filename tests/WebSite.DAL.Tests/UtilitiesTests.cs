@@ -84,7 +84,7 @@ namespace WebSite.DAL.Tests
         public void ConvertToUrlTurnsAPathUnderTheSiteIntoItsUrl()
         {
             string site = SiteRequest.Start();
-            Assert.Equal("http://localhost/site//hjqx_file//a.png", Utilities.ConvertToUrl(site + "/hjqx_file\\a.png"));
+            Assert.Equal("http://localhost/site/hjqx_file/a.png", Utilities.ConvertToUrl(site + "/hjqx_file\\a.png"));
         }
 
         [Fact]
