@@ -211,7 +211,6 @@ and info.station_num in ({3})", beginDate, endDate, hour, ToSqlInList(stationNum
 
             string strSql = string.Format("select station_num,station_name from meto_envi_info where station_num in ('{0}')", stationNum);
             DataTable dt = _dbHelper.ExecuteSelectCommand(strSql);
-            string station = string.Empty;
             Dictionary<string, string> dic = new Dictionary<string, string>();
             for (int j = 0; j < dt.Rows.Count; j++)
             {
@@ -503,7 +502,7 @@ avg(forecast_f4) as 'AQI预报技巧评分（f4）',avg(forecast_f5) as 'AQI预�
                 if (beginDate == endDate)
                     beginDate = beginDate.AddDays(-30);
                 string strCommand = @"  select convert(varchar(10),forecast_date,23) as 日期, {4} from envi_forecast_check_day_data where forecast_date >='{0}' and forecast_date<='{1}' and forecast_hour={2} and station_num in ('{3}')";
-                strCommand = string.Format(strCommand, beginDate.ToString("yyyy-MM-dd"), endDate.ToString("yyyy-MM-dd"), Convert.ToInt32(hour), EscapeSqlValue(stationNum).Replace(",", "','"), field, SurfAwsService.order_cnty);
+                strCommand = string.Format(strCommand, beginDate.ToString("yyyy-MM-dd"), endDate.ToString("yyyy-MM-dd"), Convert.ToInt32(hour), EscapeSqlValue(stationNum).Replace(",", "','"), field);
                 DataTable forecastAQICheckTable = _dbHelper.ExecuteSelectCommand(strCommand);
                 dt = forecastAQICheckTable.Clone();
                 for (DateTime dtTime = beginDate; dtTime <= endDate; dtTime = dtTime.AddDays(1))

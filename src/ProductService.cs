@@ -18,7 +18,7 @@ namespace WebSite.DAL
         /// <summary>
         /// Instance methods share this helper. The static StandardJuageExists creates its own.
         /// </summary>
-        ZHWYKJ.Database.DBHelperSqlServer _dbHelper = new ZHWYKJ.Database.DBHelperSqlServer(WebSite.Model.SysSetting.DbConnectionString, true);
+        DBHelperSqlServer _dbHelper = new DBHelperSqlServer(SysSetting.DbConnectionString, true);
 
         /// <summary>
         /// 保存预报编辑结果
@@ -194,7 +194,7 @@ namespace WebSite.DAL
 
             //文件名 Z_SEVP_C_BEXN_20191012143000_P_MSP3_QH-MO_ENVAQFC_AIR_L88_QH_20191012_2000_00000-07200.TXT
             var fileName1 = "Z_SEVP_C_BEXN_" + forecastDate.ToString("yyyyMMddHHmmss") + "_P_MSP3_QH-MO_ENVAQFC_AIR_L88_QH_" + forecastDate.ToString("yyyyMMdd") + "2000_00000-07200.TXT";
-            string folder = System.Web.HttpContext.Current.Server.MapPath("~/hjqx_file/Products/");
+            string folder = HttpContext.Current.Server.MapPath("~/hjqx_file/Products/");
             if (!Directory.Exists(folder))
             {
                 Directory.CreateDirectory(folder);
@@ -217,11 +217,10 @@ namespace WebSite.DAL
             int ftpPort = 21;
             DataConvert.ToInt32(ftpStr.Split(';')[1], ref ftpPort);
             string ftpAddress = ftpStr.Split(';')[0];
-            int ftpPt = ftpPort;
             string ftpAccount = ftpStr.Split(';')[2];
             string ftpPassword = ftpStr.Split(';')[3];
             string ftpPath = ftpStr.Split(';')[4];
-            FtpManager ftpManager = new FtpManager(ftpAddress, ftpPt, ftpPath, ftpAccount, ftpPassword);
+            FtpManager ftpManager = new FtpManager(ftpAddress, ftpPort, ftpPath, ftpAccount, ftpPassword);
             exit = ftpManager.UploadFile(filePath);//上传ftp文件
             if (!exit)
             {
@@ -775,7 +774,6 @@ namespace WebSite.DAL
                 return false;
             }
             string sourceFile = dt2.Rows[0]["source_file_path"].ToString();
-            string subject = dt2.Rows[0]["product_name"].ToString();
             if (!File.Exists(sourceFile))
             {
                 SetProductInfo(productId, userId, "文件不存在", "邮件发送");
@@ -887,7 +885,6 @@ namespace WebSite.DAL
                 return false;
             }
             string sourceFile = dt2.Rows[0]["source_file_path"].ToString();
-            string subject = dt2.Rows[0]["product_name"].ToString();
             if (!File.Exists(sourceFile))
             {
                 SetProductInfo(productId, userId, "文件不存在", "邮件发送");
@@ -910,11 +907,10 @@ namespace WebSite.DAL
                 // Convert.ToInt32 throws on a DBNull port, which would end the whole loop.
                 int port = Convert.ToInt32(dt1.Rows[i]["ftp_port"]);
 
-                string file = sourceFile;
                 // The arguments here are in the order address, port, path, user, password.
                 FtpManager ftpOperater = new FtpManager(ftp, port, path, u, pw);
 
-                bool exit = ftpOperater.UploadFile(file);
+                bool exit = ftpOperater.UploadFile(sourceFile);
                 if (!exit)
                 {
                     msg = "上传失败";
@@ -1104,7 +1100,7 @@ namespace WebSite.DAL
         /// </summary>
         public static bool StandardJuageExists(string file_type, string file_name)
         {
-            ZHWYKJ.Database.DBHelperSqlServer _dbHelper = new ZHWYKJ.Database.DBHelperSqlServer(WebSite.Model.SysSetting.DbConnectionString, true);
+            DBHelperSqlServer _dbHelper = new DBHelperSqlServer(SysSetting.DbConnectionString, true);
 
             string cmd = "select count(1) from standard_document where file_type1=@file_type1 and file_name=@file_name";
             var ps = new System.Data.SqlClient.SqlParameter[] {

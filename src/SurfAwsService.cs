@@ -83,7 +83,7 @@ namespace WebSite.DAL
                 sqlTableName = " meto_surf_aws_info b left join " + QuoteIdentifier("surf_aws_" + surfDataTableName + "_data") + " a on a.station_num=b.station_num ";
                 sqlFileds = "'国控站' as station_type" + sqlFileds;
             }
-            string cityName = WebSite.Model.SysSetting.WebSiteCity;
+            string cityName = SysSetting.WebSiteCity;
             string sql = string.Format("select b.station_num,station_name,lon,lat,{0} from {1} and a.observe_date>=@observe_date_start and a.observe_date<=@observe_date_end where b.city='{3}' {2} ", sqlFileds, sqlTableName, envi_station, cityName);
             List<SqlParameter> paras = new List<SqlParameter>()
             {
@@ -115,7 +115,7 @@ namespace WebSite.DAL
                     //今天
                     if (element.ToLower().Contains("o3_"))
                     {
-                        sql = string.Format("select station_num,max(o3_8h_value) as o3_1h_value from envi_observe_hour_data where observe_date>@observe_date_start and observe_date<=@observe_date_end group by station_num", element);
+                        sql = "select station_num,max(o3_8h_value) as o3_1h_value from envi_observe_hour_data where observe_date>@observe_date_start and observe_date<=@observe_date_end group by station_num";
                         paras = new List<SqlParameter>()
                         {
                             new SqlParameter("@observe_date_start",DateTime.Now.ToString("yyyy-MM-dd 08:00")),
@@ -128,7 +128,7 @@ namespace WebSite.DAL
                     }
                     else if (element.ToLower().Contains("pre"))
                     {
-                        sql = string.Format("select station_num,sum(pre) as pre from surf_aws_hour_data where observe_date>@observe_date_start and observe_date<=@observe_date_end group by station_num", element);
+                        sql = "select station_num,sum(pre) as pre from surf_aws_hour_data where observe_date>@observe_date_start and observe_date<=@observe_date_end group by station_num";
                         paras = new List<SqlParameter>()
                         {
                             new SqlParameter("@observe_date_start",DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd 20:00")),
@@ -237,7 +237,7 @@ namespace WebSite.DAL
                     sqlTableName = " meto_surf_aws_info b left join " + QuoteIdentifier("surf_aws_" + surfDataTableName + "_data") + " a on a.station_num=b.station_num ";
                     envi_station_type_num = ",'国家站' as station_type";
                 }
-                string cityName = WebSite.Model.SysSetting.WebSiteCity;
+                string cityName = SysSetting.WebSiteCity;
                 //根据地市线上环境添加判断
                 sql = string.Format(@"select b.station_num,station_name,lon,lat,{0},'              ' rgb {2}  from {1} and a.observe_date>=@observe_date_start and a.observe_date<=@observe_date_end where b.city='{4}' {3}", fildsEnvidScript, sqlTableName, envi_station_type_num, envi_station_where, cityName);
                 paras.Add(new SqlParameter("@observe_date_start", beginDate));
@@ -345,10 +345,10 @@ namespace WebSite.DAL
                 where_win_s_10mi_avg = " and win_s_10mi_avg<2";
             }
 
-            string sqlTableName = string.Format("meto_surf_aws_info b left join {0} a on a.station_num=b.station_num and a.observe_date>=@observe_date_start and a.observe_date<=@observe_date_end", QuoteIdentifier("surf_aws_" + surfDataTableName + "_data"),beginDate);
+            string sqlTableName = string.Format("meto_surf_aws_info b left join {0} a on a.station_num=b.station_num and a.observe_date>=@observe_date_start and a.observe_date<=@observe_date_end", QuoteIdentifier("surf_aws_" + surfDataTableName + "_data"));
 
             //根据地市线上环境添加判断
-            string cityName = WebSite.Model.SysSetting.WebSiteCity;
+            string cityName = SysSetting.WebSiteCity;
             sql = string.Format(@"select b.station_num,station_name,lon,lat,{0},'              ' rgb,'国控站' as station_type  from {1} where b.city='{3}' {2}", fildsEnvidScript, sqlTableName, where_win_s_10mi_avg, cityName);
             paras.Add(new SqlParameter("@observe_date_start", beginDate));
             paras.Add(new SqlParameter("@observe_date_end", endDate));

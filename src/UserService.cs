@@ -20,7 +20,6 @@ namespace WebSite.DAL
                 new SqlParameter("@system",SysSetting.SystemName)
             };
             DataTable dt = _dbHelper.ExecuteSelectCommand(sql, paras);
-            string pwd = string.Empty;
             if (dt.Rows.Count > 0)
             {
                 string user_password = dt.Rows[0]["user_password"].ToString();
@@ -46,7 +45,7 @@ namespace WebSite.DAL
             SqlParameter[] paras = new SqlParameter[]
             {
                 new SqlParameter("@user_name",userName),
-                new SqlParameter("@system",(object)SysSetting.SystemName ?? string.Empty)
+                new SqlParameter("@system",SysSetting.SystemName ?? string.Empty)
             };
             DataTable dt = _dbHelper.ExecuteSelectCommand(sql, paras);
             if (dt.Rows.Count == 0)
@@ -76,15 +75,15 @@ namespace WebSite.DAL
                                    values(@user_id,@user_name,@user_password,@user_password_tip,@user_real_name,@user_mobile,@user_phone,@register_date,@system) ";
             paras = new SqlParameter[]
             {
-                new SqlParameter("@user_id",(object)userId ?? string.Empty),
-                new SqlParameter("@user_name",(object)uf.UserName ?? string.Empty),
+                new SqlParameter("@user_id",userId ?? string.Empty),
+                new SqlParameter("@user_name",uf.UserName ?? string.Empty),
                 new SqlParameter("@user_password",HashPassword(uf.UserPassword)),
-                new SqlParameter("@user_password_tip",(object)uf.UserPasswordTip ?? string.Empty),
-                new SqlParameter("@user_real_name",(object)uf.UserRealName ?? string.Empty),
-                new SqlParameter("@user_mobile",(object)uf.UserMobile ?? string.Empty),
-                new SqlParameter("@user_phone",(object)uf.UserPhone ?? string.Empty),
+                new SqlParameter("@user_password_tip",uf.UserPasswordTip ?? string.Empty),
+                new SqlParameter("@user_real_name",uf.UserRealName ?? string.Empty),
+                new SqlParameter("@user_mobile",uf.UserMobile ?? string.Empty),
+                new SqlParameter("@user_phone",uf.UserPhone ?? string.Empty),
                 new SqlParameter("@register_date",DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")),
-                new SqlParameter("@system",(object)SysSetting.SystemName ?? string.Empty)
+                new SqlParameter("@system",SysSetting.SystemName ?? string.Empty)
             };
 
             bool result = _dbHelper.ExecuteNonQuery(sql, paras);
@@ -142,8 +141,8 @@ namespace WebSite.DAL
             string sql = @"select org_id,org_name from user_org where org_id like @org_id+'%' and len(org_id)/3=@level";
             SqlParameter[] paras = new SqlParameter[]
             {
-                new SqlParameter("@org_id",(object)orgId ?? string.Empty),
-                new SqlParameter("@level",(object)level ?? string.Empty)
+                new SqlParameter("@org_id",orgId ?? string.Empty),
+                new SqlParameter("@level",level ?? string.Empty)
             };
             DataTable dt = _dbHelper.ExecuteSelectCommand(sql, paras);
             return dt;
@@ -160,7 +159,7 @@ namespace WebSite.DAL
                         where left(a.user_id,charindex('x',a.user_id,0)-1) = b.org_id and system=@system";
             SqlParameter[] paras = new SqlParameter[]
             {
-                new SqlParameter("@system",(object)SysSetting.SystemName ?? string.Empty)
+                new SqlParameter("@system",SysSetting.SystemName ?? string.Empty)
             };
             DataTable dt = _dbHelper.ExecuteSelectCommand(sql, paras);
             return Utilities.CopyDt(dt);

@@ -27,8 +27,7 @@ namespace WebSite.DAL
             // A table with no columns yields an empty table, and its rows are dropped as well.
             if (dt.Columns.Count > 0)
             {
-                int columnsCount = 0;
-                columnsCount = dt.Columns.Count;
+                int columnsCount = dt.Columns.Count;
                 string[] arrFields = new string[columnsCount];
                 for (int j = 0; j < columnsCount; j++)
                 {
@@ -73,7 +72,7 @@ namespace WebSite.DAL
         {
             // The site root's physical path is cut out of filePath by plain text replacement, so
             // filePath must hold that root in the same form and case for it to be removed.
-            string webSitePath = HttpContext.Current.Server.MapPath(HttpContext.Current.Request.ApplicationPath.ToString());
+            string webSitePath = HttpContext.Current.Server.MapPath(HttpContext.Current.Request.ApplicationPath);
             string path = filePath.Replace(webSitePath, string.Empty);
             // Backslashes turn into "/", so "a\\b.png" under the root becomes WebSiteUrl + "/" +
             // "a/b.png".
@@ -329,7 +328,7 @@ namespace WebSite.DAL
                 // A file only counts as present when the server sends a positive Content-Length. A
                 // 200 response with no length header gives -1, and an empty file gives 0, so both
                 // return false.
-                flag = (httpResp.ContentLength > 0 ? true : false);
+                flag = httpResp.ContentLength > 0;
             }
             catch
             {
