@@ -343,11 +343,11 @@ avg(forecast_f4) as 'AQI预报技巧评分（f4）',avg(forecast_f5) as 'AQI预�
             string strSql = "select avg({3}) as value  from envi_forecast_check_day_data  where forecast_date >='{0}' and forecast_date<='{1}' and forecast_hour={2} ";
             strSql = string.Format(strSql, beginDate.ToString("yyyy-MM-dd"), endDate.ToString("yyyy-MM-dd"), Convert.ToInt32(hour), field);
 
-            string dt = _dbHelper.ExecuteScalar(strSql);
+            string value = _dbHelper.ExecuteScalar(strSql);
             double iValue = -99;
-            if (!string.IsNullOrEmpty(dt))
+            if (!string.IsNullOrEmpty(value))
             {
-                iValue = Convert.ToDouble(dt);
+                iValue = Convert.ToDouble(value);
             }
             return iValue;
         }

@@ -327,39 +327,39 @@ namespace WebSite.DAL
             // An element not listed leaves both parts empty, which yields a path like
             // /yyyy/yyyyMMddHH//yyyyMMddHH_006.png.
             string serverElement = string.Empty;
-            string savefile8 = string.Empty;
+            string fileSuffix = string.Empty;
             switch (element)
             {
-                case "逆温落区": serverElement = "InvT_6hur"; savefile8 = "_InvT_6hur"; break;
-                case "混合层高度(6h)": serverElement = "Mlh_6hur"; savefile8 = "_Mlh_6hur"; break;
-                case "混合层高度(24h)": serverElement = "Mlh_24hur"; savefile8 = "_Mlh_day"; break;
-                case "通风量(6h)": serverElement = "Wflux_6hur"; savefile8 = "_Wflux_6hur"; break;
-                case "通风量(24h)": serverElement = "Wflux_24hur"; savefile8 = "_Wflux_day"; break;
-                case "静稳指数(6h)": serverElement = "SWI_6hur"; savefile8 = "_SWI_6hur"; break;
-                case "静稳指数(24h)": serverElement = "Swi_24hur"; savefile8 = "_SWI_day"; break;
-                case "降水(6h)": serverElement = "Tp_6hur"; savefile8 = "_Tp_6hur"; break;
-                case "气温": serverElement = "Temp_6hur"; savefile8 = "_Temp_6hur"; break;
-                case "低云量": serverElement = "Lcc_6hur"; savefile8 = "_Lcc_6hur"; break;
-                case "总云量": serverElement = "Tcc_6hur"; savefile8 = "_Tcc_6hur"; break;
-                case "风场辐合": serverElement = "Conv_uv"; savefile8 = "_Conv_uv_6hur"; break;
+                case "逆温落区": serverElement = "InvT_6hur"; fileSuffix = "_InvT_6hur"; break;
+                case "混合层高度(6h)": serverElement = "Mlh_6hur"; fileSuffix = "_Mlh_6hur"; break;
+                case "混合层高度(24h)": serverElement = "Mlh_24hur"; fileSuffix = "_Mlh_day"; break;
+                case "通风量(6h)": serverElement = "Wflux_6hur"; fileSuffix = "_Wflux_6hur"; break;
+                case "通风量(24h)": serverElement = "Wflux_24hur"; fileSuffix = "_Wflux_day"; break;
+                case "静稳指数(6h)": serverElement = "SWI_6hur"; fileSuffix = "_SWI_6hur"; break;
+                case "静稳指数(24h)": serverElement = "Swi_24hur"; fileSuffix = "_SWI_day"; break;
+                case "降水(6h)": serverElement = "Tp_6hur"; fileSuffix = "_Tp_6hur"; break;
+                case "气温": serverElement = "Temp_6hur"; fileSuffix = "_Temp_6hur"; break;
+                case "低云量": serverElement = "Lcc_6hur"; fileSuffix = "_Lcc_6hur"; break;
+                case "总云量": serverElement = "Tcc_6hur"; fileSuffix = "_Tcc_6hur"; break;
+                case "风场辐合": serverElement = "Conv_uv"; fileSuffix = "_Conv_uv_6hur"; break;
                 // The suffix here starts with "h" rather than "_" and differs from the folder
                 // name, so the file name does not follow the folder name.
-                case "风矢和(12h地面)": serverElement = "SUV_Grd_12hur"; savefile8 = "h_Grd_12hur"; break;
-                case "风矢和(24h地面)": serverElement = "SUV_Grd_day"; savefile8 = "h_Grd_day"; break;
-                case "风矢和(12h近地面)": serverElement = "SUV_NGrd_12hur"; savefile8 = "_NGrd_12hur"; break;
-                case "风矢和(24h近地面)": serverElement = "SUV_NGrd_day"; savefile8 = "_NGrd_day"; break;
-                case "单点时序(UV风和湿度)": serverElement = "PntTime_UV_R"; savefile8 = "_UV_R"; break;
-                case "单点时序(UV风和温度)": serverElement = "PntTime_UV_T"; savefile8 = "_UV_T"; break;
-                case "单点时序(UV风和位温)": serverElement = "PntTime_UV_Theta"; savefile8 = "_UV_Theta"; break;
-                case "10mUV风分量和2m相对湿度": serverElement = "uv10m_2R"; savefile8 = "_UV_R_6hur"; break;
+                case "风矢和(12h地面)": serverElement = "SUV_Grd_12hur"; fileSuffix = "h_Grd_12hur"; break;
+                case "风矢和(24h地面)": serverElement = "SUV_Grd_day"; fileSuffix = "h_Grd_day"; break;
+                case "风矢和(12h近地面)": serverElement = "SUV_NGrd_12hur"; fileSuffix = "_NGrd_12hur"; break;
+                case "风矢和(24h近地面)": serverElement = "SUV_NGrd_day"; fileSuffix = "_NGrd_day"; break;
+                case "单点时序(UV风和湿度)": serverElement = "PntTime_UV_R"; fileSuffix = "_UV_R"; break;
+                case "单点时序(UV风和温度)": serverElement = "PntTime_UV_T"; fileSuffix = "_UV_T"; break;
+                case "单点时序(UV风和位温)": serverElement = "PntTime_UV_Theta"; fileSuffix = "_UV_Theta"; break;
+                case "10mUV风分量和2m相对湿度": serverElement = "uv10m_2R"; fileSuffix = "_UV_R_6hur"; break;
                 // Both vertical-profile entries reuse the _InvT_6hur file suffix. The 固定经度 entry
                 // also uses the InvT_6hur folder.
-                case "垂直剖面图(固定纬度)": serverElement = "VCS_FixLon_6hur"; savefile8 = "_InvT_6hur"; break;
-                case "垂直剖面图(固定经度)": serverElement = "InvT_6hur"; savefile8 = "_InvT_6hur"; break;
+                case "垂直剖面图(固定纬度)": serverElement = "VCS_FixLon_6hur"; fileSuffix = "_InvT_6hur"; break;
+                case "垂直剖面图(固定经度)": serverElement = "InvT_6hur"; fileSuffix = "_InvT_6hur"; break;
             }
             string imagePath = "/" + time.ToString("yyyy") + "/" + time.ToString("yyyyMMddHH") +
                 "/" + serverElement + "/" +
-                time.ToString("yyyyMMddHH") + "_" + shici.ToString().PadLeft(3, '0') + savefile8 + ".png";
+                time.ToString("yyyyMMddHH") + "_" + shici.ToString().PadLeft(3, '0') + fileSuffix + ".png";
 
             return imagePath;
         }
@@ -701,7 +701,7 @@ namespace WebSite.DAL
 
             #region 数据发送处理
 
-            int exit1 = 0;
+            int failCount = 0;
             // Each recipient is sent separately and logged separately. One failure does not stop
             // the rest, and any failure makes the result false.
             for (int i = 0; i < dt1.Rows.Count; i++)
@@ -716,7 +716,7 @@ namespace WebSite.DAL
                 {
                     SetProductInfo(productId, userId, "发送失败", "邮件:" + name + " 地址:" + address);
                     msg = "发送失败！";
-                    exit1++;
+                    failCount++;
                     continue;
                 }
                 else
@@ -724,7 +724,7 @@ namespace WebSite.DAL
                     exit = SetProductInfo(productId, userId, "发送成功", "邮件:" + name + " 地址:" + address);
                 }
             }
-            return exit1 == 0;
+            return failCount == 0;
 
             #endregion 数据发送处理
         }
@@ -896,7 +896,7 @@ namespace WebSite.DAL
 
             #region 数据处理
 
-            int exit1 = 0;
+            int failCount = 0;
             for (int i = 0; i < dt1.Rows.Count; i++)
             {
                 string name = dt1.Rows[i]["ftp_name"].ToString();
@@ -915,7 +915,7 @@ namespace WebSite.DAL
                 {
                     msg = "上传失败";
                     SetProductInfo(productId, userId, "ftp上传失败", "ftp:" + name + " 地址:" + path);
-                    exit1++;
+                    failCount++;
                     continue;
                 }
                 else
@@ -924,7 +924,7 @@ namespace WebSite.DAL
                 }
             }
 
-            return exit1 == 0;
+            return failCount == 0;
 
             #endregion 数据处理
         }
@@ -1100,13 +1100,13 @@ namespace WebSite.DAL
         /// </summary>
         public static bool StandardJuageExists(string file_type, string file_name)
         {
-            DBHelperSqlServer _dbHelper = new DBHelperSqlServer(SysSetting.DbConnectionString, true);
+            DBHelperSqlServer dbHelper = new DBHelperSqlServer(SysSetting.DbConnectionString, true);
 
             string cmd = "select count(1) from standard_document where file_type1=@file_type1 and file_name=@file_name";
             var ps = new System.Data.SqlClient.SqlParameter[] {
                         new System.Data.SqlClient.SqlParameter("@file_type1",file_type),
                         new System.Data.SqlClient.SqlParameter("@file_name",file_name) };
-            var count = _dbHelper.ExecuteScalar(cmd, ps);
+            var count = dbHelper.ExecuteScalar(cmd, ps);
             // The method returns true when no matching row exists, so a true result means the
             // named standard file is not yet registered.
             return count == "0";

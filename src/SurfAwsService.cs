@@ -39,10 +39,10 @@ namespace WebSite.DAL
                 surfDataTableName = "hour";
                 foreach (string e in element.Split(','))
                 {
-                    string temp = ElementDayMethod(e);
+                    string dayMethod = ElementDayMethod(e);
                     if (!e.ToLower().Contains("o3") && !e.ToLower().Contains("pre"))
                     {
-                        sqlFileds = sqlFileds + "," + temp + "(" + QuoteColumns(ElementDayConvertHour(e)) + ") as " + QuoteColumns(e) ;
+                        sqlFileds = sqlFileds + "," + dayMethod + "(" + QuoteColumns(ElementDayConvertHour(e)) + ") as " + QuoteColumns(e) ;
                     }
                     
                 }
@@ -186,16 +186,16 @@ namespace WebSite.DAL
                         beginDate = DateTime.Now.Date.AddHours(-4);
                         endDate = DateTime.Now.Date.AddHours(20);
                     }
-                    string temp=ElementDayMethod(element);
-                    if (!string.IsNullOrEmpty(temp))
+                    string dayMethod=ElementDayMethod(element);
+                    if (!string.IsNullOrEmpty(dayMethod))
                     {
                         if (element.Contains("vis"))
                         {
-                            fildsEnvidScript = "convert(decimal(7,1),(" + temp + "(" + QuoteColumns(ElementDayConvertHour(element)) + "))/1000) as " + QuoteColumns(element);
+                            fildsEnvidScript = "convert(decimal(7,1),(" + dayMethod + "(" + QuoteColumns(ElementDayConvertHour(element)) + "))/1000) as " + QuoteColumns(element);
                         }
                         else
                         {
-                            fildsEnvidScript = "convert(decimal(7,1),(" + temp + "(" + QuoteColumns(ElementDayConvertHour(element)) + "))) as " + QuoteColumns(element);
+                            fildsEnvidScript = "convert(decimal(7,1),(" + dayMethod + "(" + QuoteColumns(ElementDayConvertHour(element)) + "))) as " + QuoteColumns(element);
                         }
                     }                    
                 }

@@ -36,22 +36,22 @@ namespace WebSite.DAL
                 }
                 DataRow dr;
                 string strValue;
-                DateTime dtTemp2;
+                DateTime dateValue;
                 foreach (DataRow row in dt.Rows)
                 {
                     dr = dtTemp.NewRow();
                     for (int i = 0; i < columnsCount; i++)
                     {
                         strValue = string.Empty;
-                        dtTemp2 = new DateTime();
+                        dateValue = new DateTime();
                         DataConvert.ToString(row[arrFields[i]], out strValue);
                         if (dt.Columns[arrFields[i]].DataType == typeof(DateTime) && !string.IsNullOrEmpty(strValue))
                         {
                             // DateTime cells are re-parsed with the "yyyy-MM-dd HH:mm:ss" pattern
                             // and turned back into text, so every copied column holds strings, not
                             // the source types.
-                            DataConvert.ToDateTime(strValue, "yyyy-MM-dd HH:mm:ss", out dtTemp2);
-                            DataConvert.ToString(dtTemp2, out strValue);
+                            DataConvert.ToDateTime(strValue, "yyyy-MM-dd HH:mm:ss", out dateValue);
+                            DataConvert.ToString(dateValue, out strValue);
                         }
                         dr[arrFields[i]] = strValue;
 
